@@ -82,7 +82,10 @@ public class DestroyTimer : MonoBehaviour {
 		{	Instantiate(deathFX, myTrans.position, deathFX.transform.rotation);		}
 	}
 	
-	
+	private void FixedUpdate ()
+	{
+		DestroyFarAway();
+	}
 	
 	private void DestroyFarAway ()
 	{

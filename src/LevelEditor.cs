@@ -326,6 +326,7 @@ public class LevelEditor : MonoBehaviour
             setNewLevel = false;
 			savedOptions.beatenLevels++;
 			savedOptions.lifetimeBeatenLevels++;
+			savedOptions.highScoreLevel = Mathf.Max(savedOptions.highScoreLevel, savedOptions.beatenLevels + 1);
 			WelcomeToLevel();
 
             Instantiate(gameplayMarkers[1], new Vector3(gameManager.player.myTrans.position.x, 0, gameManager.player.myTrans.position.z), Quaternion.identity);
@@ -1371,7 +1372,7 @@ public class LevelEditor : MonoBehaviour
                             }
 
                             moverList.Add(specialMovers[i].moves[j] - (curPos - new Vector2(offset.x, offset.z)));
-                            curPos = specialMovers[i].moves[j];
+                            curPos = specialMovers[i].moves[j] + new Vector2(offset.x, offset.z);
                         }
 
                         if(moverList.Count > 0)
