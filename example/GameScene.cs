@@ -72,6 +72,7 @@ public static class GameScene
 		gm.otherToggles = new[] { "Pickups", "RealTimeHazards", "CoinReplenish", "HardMode", "FPS", "Controls", "Camera" }
 			.Select(n => Make(n + "Toggle").AddComponent<Toggle>()).ToArray();
 		gm.otherToggles[3].interactable = false;//Opens once level 4 is reached.
+		gm.otherToggles[1].isOn = true;//Real-time hazards start on.
 		gm.graphics = Make("GraphicsDropdown").AddComponent<Dropdown>();
 		gm.logoItems = new[] { "Background", "Logo", "Company", "BootBackground" }.Select(n => Make(n).AddComponent<Image>()).ToArray();
 		gm.achieveIcon = Make("AchievementIcon").AddComponent<Image>();

@@ -45,7 +45,7 @@ public class Death : MonoBehaviour
 					fell = true;
 					collisionTimer = Time.time + 5f;
 				}
-				if (rigid != null && myCol.activeSelf)
+				else if (rigid != null && myCol.activeSelf)
 				{
 	                if (rigid.velocity.magnitude < 0.1)
 	                {

@@ -1034,6 +1034,8 @@ public class LevelEditor : MonoBehaviour
 					{
 						row = 0;
 						col++;
+
+                        placedWater = false;
 					}
 				}
 			}
