@@ -283,7 +283,7 @@ public static class GameScene
 		GameObject coin = Make("Coin");
 		coin.transform.position = new Vector3(0, 0.3f, 0);
 		coin.AddComponent<MySpin>();
-		Box(Make("Pickup", coin.transform, "Pickup", Other), Vector3.zero, Vector3.one * 0.5f).GetComponent<Collider>().isTrigger = true;
+		Box(Make("Pickup", coin.transform, "Pickup", Other), Vector3.zero, Vector3.one * 0.5f);
 		return Engine.MakePrefab(coin);
 	}
 

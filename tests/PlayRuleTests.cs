@@ -444,8 +444,8 @@ public class PlayRuleTests
 		Engine.Step();
 		rider.myTrans.SetParent(fan.transform);
 		rider.myMover = fan;
-		fan.SendMessage("DoMover", rider);
-		Put(editor.prefabs[8], 25, 50).SendMessage("DoMover", stranger);//Not riding that fan, so not pushed.
+		fan.SendMessage("DoMover", rider, SendMessageOptions.RequireReceiver);
+		Put(editor.prefabs[8], 25, 50).SendMessage("DoMover", stranger, SendMessageOptions.RequireReceiver);//Not riding that fan, so not pushed.
 		Engine.Run(0.15f);
 		Assert.Equal(new Vector3(20, 0, 50), rider.myTrans.position);
 		Engine.Run(1);
@@ -459,7 +459,7 @@ public class PlayRuleTests
 	{
 		GameManager gm = Boot();
 		FireProjectile turret = Put(Editor(gm).launchers[0], 20, 5).GetComponent<FireProjectile>();
-		GameObject bolt = Object.Instantiate(turret.proj);
+		GameObject bolt = Object.Instantiate(turret.proj, Vector3.zero, Quaternion.identity);
 		bolt.name = "Bolt";
 		turret.proj = Engine.MakePrefab(bolt);
 		turret.gameManager = gm;

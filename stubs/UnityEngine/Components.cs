@@ -60,10 +60,8 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public bool isPlaying;
-        public AudioClip lastOneShot;
-        public void Play() { isPlaying = clip != null; }
-        public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }
+        public void Play() { }
+        public void PlayOneShot(AudioClip clip) { }
     }
 
     public static class RenderSettings

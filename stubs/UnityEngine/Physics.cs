@@ -15,9 +15,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform => collider.transform;
     }
 
     public class Collision
@@ -29,7 +26,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
         internal virtual bool Bounds(out Vector3 min, out Vector3 max) { min = max = Vector3.zero; return false; }
         internal bool Live => enabled && !destroyed && !gameObject.isPrefab && gameObject.activeInHierarchy;
     }
@@ -67,18 +63,17 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public float mass = 1;
         public float drag;
         public bool isKinematic;
         public bool useGravity = true;
 
-        public void AddForce(Vector3 force) { velocity += force / mass * Time.fixedDeltaTime; }
+        public void AddForce(Vector3 force) { velocity += force * Time.fixedDeltaTime; }
         public void AddForceAtPosition(Vector3 force, Vector3 position) { AddForce(force); }
     }
 
     public static class Physics
     {
-        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+        static readonly Vector3 gravity = new Vector3(0, -9.81f, 0);
         internal static readonly List<Collider> colliders = new List<Collider>();
         internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
         internal static readonly HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
@@ -99,7 +94,7 @@ namespace UnityEngine
                 if (Enter(origin, dir, min, max, out float t) && t <= maxDistance && t < best)
                 {
                     best = t;
-                    hitInfo = new RaycastHit { collider = c, point = origin + dir * t, distance = t };
+                    hitInfo = new RaycastHit { collider = c };
                 }
             }
             return best < float.MaxValue;

@@ -8,7 +8,7 @@ namespace UnityEngine.UI
     public class Selectable : Behaviour { public bool interactable = true; }
     public class Button : Selectable { }
     public class Toggle : Selectable { public bool isOn; }
-    public class Slider : Selectable { public float value, minValue, maxValue = 1; }
+    public class Slider : Selectable { public float value; }
     public class Dropdown : Selectable { public int value; }
     public class InputField : Selectable { public string text = string.Empty; }
 }
