@@ -87,7 +87,6 @@ namespace UnityEngine
             hitInfo = default;
             Vector3 dir = direction.normalized;
             float best = float.MaxValue;
-            colliders.RemoveAll(c => c.destroyed);
             foreach (Collider c in colliders)
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0 || !c.Live || !c.Bounds(out Vector3 min, out Vector3 max)) continue;
@@ -120,11 +119,9 @@ namespace UnityEngine
         /// <summary>One fixed step: free bodies fall and move; a collider of theirs that comes to overlap another reports OnCollisionEnter once.</summary>
         internal static void Simulate(float dt)
         {
-            bodies.RemoveAll(b => b.destroyed);
-            colliders.RemoveAll(c => c.destroyed);
             foreach (Rigidbody body in bodies.ToArray())
             {
-                if (body.isKinematic || body.gameObject.isPrefab || !body.gameObject.activeInHierarchy) continue;
+                if (body.destroyed || body.isKinematic || body.gameObject.isPrefab || !body.gameObject.activeInHierarchy) continue;
                 if (body.useGravity) body.velocity += gravity * dt;
                 body.velocity *= Mathf.Clamp01(1 - body.drag * dt);
                 body.transform.position += body.velocity * dt;
