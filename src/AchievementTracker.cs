@@ -271,14 +271,13 @@ public class AchievementTracker : MonoBehaviour
                 }
             });
 
+            UnlockList[selectedUnlock].GetComponent<ListButton>().UItext[2].text = string.Empty;
+            UnlockList[selectedUnlock].GetComponent<Image>().color = unlockColors[1];
+            DoUnlock(selectedUnlock);
             GameJolt.API.DataStore.Set("curSkin", gameManager.savedOptions.curSkin + string.Empty, false, success =>
             {
 
             });
-
-            UnlockList[selectedUnlock].GetComponent<ListButton>().UItext[2].text = string.Empty;
-            UnlockList[selectedUnlock].GetComponent<Image>().color = unlockColors[1];
-            DoUnlock(selectedUnlock);
             gameManager.UpdateCoins();
         }
         for(int u = 0; u < UnlockList.Count; u++)

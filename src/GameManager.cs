@@ -9,7 +9,7 @@ public class GameManager : MonoBehaviour
 {
 	#region Variables
 	//This is for dealing with death types.
-	public enum deathTypes{Other, Bounds, Water, Flipper, Launcher, Spinner, Movey, Randy, Chasey}
+	public enum deathTypes{Other, Bounds, Water, Flipper, Launcher, Spinner, Movey, Randy, Chasey, Timer}
 	//This is a combination of variables that deal with game components or combine things.
 	public Camera myCamera;
 	public AudioSource myAudio;
@@ -276,12 +276,12 @@ public class GameManager : MonoBehaviour
 	{
 		// firstBoot is still true here; StartGame clears it, so the level list is only built on
 		// the first boot.
+		if (useGameJoltAPI)
+			gameJoltLogin = (GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser == null) ? false : true;
 		if (savedOptions.firstBoot)
 		{
 			//Set up our Level System.
 			savedOptions.SetLevelList();
-			if (useGameJoltAPI)
-				gameJoltLogin = (GameJolt.API.Core.MonoSingleton<GameJolt.API.Manager>.Instance.CurrentUser == null) ? false : true;
 			// Without the API, or with an existing login, the game starts at once; otherwise the
 			// sign-in window opens and Update takes over once gameJoltStartLogin is set.
 			if (gameJoltLogin || !useGameJoltAPI)

@@ -65,7 +65,8 @@ public class PlayerController : MonoBehaviour
 			if (rowsGained > gameManager.scoreMove)
 			{
 				gameManager.scoreMove = rowsGained;
-				gameManager.deathDel = Time.time+gameManager.deathDelAdd;
+				if (gameManager.deathDelAdd > 0)
+					gameManager.deathDel = Time.time+gameManager.deathDelAdd;
 				gameManager.UpdateScore();
 				StartCoroutine(gameManager.rotateSun(gameManager.scoreMove));
 				gameManager.GetComponent<LevelEditor>().CheckLevelLoad();

@@ -93,7 +93,9 @@ public class JobTests
 		Assert.Contains("Score: 1", host.Do("w"));
 		Assert.Contains("Score: 2", host.Do("w"));
 		Assert.Equal(43, gm.sunRot);
-		Assert.True(gm.deathDel < Time.time);//Re-armed from float.MaxValue.
+		gm.otherToggles[3].interactable = true;//As once level 4 is reached.
+		Run(host, "toggle 3, wait 1");
+		Assert.Equal(1, gm.player.HP);//Hard mode switched on mid-run waits for the next row.
 		Assert.True(gm.GetComponent<LevelEditor>().col > 22);//The next level is built ahead.
 		Assert.Contains("player: (-1, 2) HP 1", Run(host, "a, a"));//The second hop is into a rock.
 		Assert.DoesNotContain("Score", host.Do("s"));
@@ -294,12 +296,12 @@ public class JobTests
 	{
 		Host host = Play(2);
 		SaveOptions saved = host.Game.savedOptions;
-		saved.deathScore = new[] { 0, 1, 0, 1, 1, 1, 1, 1, 2, 0 };//Every cause but water met on earlier runs.
+		saved.deathScore = new[] { 0, 1, 0, 1, 1, 1, 1, 1, 1, 2 };//Every cause but water met on earlier runs.
 		saved.highScoreLevel = 3;
 		Run(host, "w, w, d, w, wait 2");
 		string stats = host.Do("click StatsScreen");
 		Assert.Contains("StatsBest: Distance: 2m\nCoins: 0", stats);
-		Assert.Contains("MostDeaths: Chasey", stats);
+		Assert.Contains("MostDeaths: Timer", stats);
 		Assert.Contains("HighestLevel: 3", stats);
 		Assert.True(host.Game.achieves.achieveables[9].earned);
 		Assert.Contains("menu 4 ScoreMenu: open", host.Do("click StatsScreen"));
@@ -375,6 +377,12 @@ public class JobTests
 		Run(host, "click UnlockScreen, click ClickUnlockable 1, click Unlock");
 		Assert.Equal("Blue PaperRed Paper", Stored("Unlocks"));
 		Assert.Equal("10", Stored("spentCoins"));
+		Assert.Equal("1", Stored("curSkin"));//Red Paper, worn.
+		Run(host, "click UnlockScreenBack, space, wait 1, w, w, w, d, wait 2");//Still signed in after the restart.
+		Assert.Equal("3", Stored("highScoreMove"));
+		GameJolt.API.Trophies.Get(11, t => trophy = t);
+		Engine.Step();
+		Assert.True(trophy.Unlocked);//Shopper.
 		Assert.Empty(Engine.errors);
 	}
 

@@ -27,10 +27,11 @@ namespace UnityEngine
     {
         public bool enabled = true;
         internal virtual bool Bounds(out Vector3 min, out Vector3 max) { min = max = Vector3.zero; return false; }
+        internal virtual bool Enter(Vector3 origin, Vector3 dir, out float enter) { enter = 0; return false; }
         internal bool Live => enabled && !destroyed && !gameObject.isPrefab && gameObject.activeInHierarchy;
     }
 
-    /// <summary>A box with centre and size in its own space, tested by the box around its corners in the world.</summary>
+    /// <summary>A box with centre and size in its own space: rays test it there, touches between bodies test the box around its corners in the world.</summary>
     public class BoxCollider : Collider
     {
         public Vector3 center;
@@ -57,6 +58,13 @@ namespace UnityEngine
             min = cachedMin;
             max = cachedMax;
             return true;
+        }
+
+        /// <summary>The ray taken into the box's own space; the distance stays in world units, since the map is affine.</summary>
+        internal override bool Enter(Vector3 origin, Vector3 dir, out float enter)
+        {
+            Vector3 localOrigin = transform.InverseTransformPoint(origin);
+            return Physics.Span(localOrigin, transform.InverseTransformPoint(origin + dir) - localOrigin, center - size * 0.5f, center + size * 0.5f, out enter, out _) && enter >= 0;
         }
     }
 
@@ -89,8 +97,9 @@ namespace UnityEngine
             float best = float.MaxValue;
             foreach (Collider c in colliders)
             {
-                if ((layerMask & (1 << c.gameObject.layer)) == 0 || !c.Live || !c.Bounds(out Vector3 min, out Vector3 max)) continue;
-                if (Enter(origin, dir, min, max, out float t) && t <= maxDistance && t < best)
+                // The box around the corners holds the turned box, so a ray that never reaches it misses.
+                if ((layerMask & (1 << c.gameObject.layer)) == 0 || !c.Live || !c.Bounds(out Vector3 min, out Vector3 max) || !Span(origin, dir, min, max, out _, out float exit) || exit < 0) continue;
+                if (c.Enter(origin, dir, out float t) && t <= maxDistance && t < best)
                 {
                     best = t;
                     hitInfo = new RaycastHit { collider = c };
@@ -99,12 +108,11 @@ namespace UnityEngine
             return best < float.MaxValue;
         }
 
-        static bool Enter(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float enter)
+        internal static bool Span(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float near, out float far)
         {
-            float near = float.MinValue, far = float.MaxValue;
-            bool inside = Slab(o.x, d.x, min.x, max.x, ref near, ref far) & Slab(o.y, d.y, min.y, max.y, ref near, ref far) & Slab(o.z, d.z, min.z, max.z, ref near, ref far);
-            enter = near;
-            return inside && near <= far && near >= 0;
+            near = float.MinValue;
+            far = float.MaxValue;
+            return Slab(o.x, d.x, min.x, max.x, ref near, ref far) & Slab(o.y, d.y, min.y, max.y, ref near, ref far) & Slab(o.z, d.z, min.z, max.z, ref near, ref far) && near <= far;
         }
 
         static bool Slab(float o, float d, float min, float max, ref float near, ref float far)
