@@ -1210,8 +1210,9 @@ public class GameManager : MonoBehaviour
 		savedOptions.deathTimer = otherToggles[3].isOn;
 		if (!savedOptions.deathTimer)
 		{
-			// A zero duration makes FixedUpdate skip the timer entirely.
+			// A zero duration makes FixedUpdate skip the timer entirely, and the deadline waits for the next hop.
 			deathDelAdd = 0f;
+			deathDel = float.MaxValue;
 			timeSlider.gameObject.SetActive(false);
 		}
 		else

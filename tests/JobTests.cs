@@ -102,6 +102,8 @@ public class JobTests
 		Assert.True(gm.player.myTrans.position == new Vector3(-1, 0, 1));
 		gm.player.myTrans.position = new Vector3(0, 0, 21);
 		Assert.Contains("Welcome to Level 2 Rocky Pass", host.Do("w"));
+		Run(host, "toggle 3, wait 16, toggle 3, wait 1");
+		Assert.Equal(1, gm.player.HP);//Switched on again, it waits for the next row too.
 		Assert.Equal(1, saved.beatenLevels);
 		Assert.Equal(2, saved.highScoreLevel);
 		Assert.NotNull(GameObject.Find("LevelBeaten(Clone)"));
