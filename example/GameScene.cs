@@ -252,18 +252,17 @@ public static class GameScene
 		return tile;
 	}
 
-	/// <summary>A flipper over water: turned a quarter round z, each flip swaps its front (safe) and back (stab) faces,
+	/// <summary>A flipper over water: each flip swaps its front (safe, on top) and back (stab) faces,
 	/// and midway neither covers the tile, leaving FlipperWater.</summary>
 	static GameObject FlipperTile()
 	{
 		GameObject root = Make("Flipper", null, "Hazard", Water);
-		root.transform.rotation = Quaternion.Euler(0, 0, 90);
 		Flipper flipper = root.AddComponent<Flipper>();
 		flipper.myTrans = root.transform;
 		flipper.frequency = 3;
 		flipper.shakeTime = 0.5f;
-		Box(Make("FlipperFront", root.transform, "Untagged", Ground), Vector3.zero, new Vector3(0.2f, 0.2f, 1)).transform.localPosition = new Vector3(0.15f, 0, 0);
-		Box(Make("FlipperBack", root.transform, "Hazard", Ground), Vector3.zero, new Vector3(0.2f, 0.2f, 1)).transform.localPosition = new Vector3(-0.15f, 0, 0);
+		Box(Make("FlipperFront", root.transform, "Untagged", Ground), Vector3.zero, new Vector3(0.2f, 0.2f, 1)).transform.localPosition = new Vector3(0, 0.15f, 0);
+		Box(Make("FlipperBack", root.transform, "Hazard", Ground), Vector3.zero, new Vector3(0.2f, 0.2f, 1)).transform.localPosition = new Vector3(0, -0.15f, 0);
 		Box(Make("FlipperWater", root.transform, "Hazard", Water), Vector3.zero, new Vector3(0.1f, 0.1f, 1));
 		return Engine.MakePrefab(root);
 	}

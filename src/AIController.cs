@@ -84,8 +84,10 @@ public class AIController : MonoBehaviour
                     AImove(moveDirs[1]);
                 }
                 turn -= maxTurn;
-                if (turn >= maxTurn)
+                // The call below adds a turn of its own, so the one already counted is taken back.
+                if (maxTurn > 0 && turn >= maxTurn)
                 {
+                    turn -= 1;
                     TakeTurn();
                 }
             }
@@ -127,7 +129,7 @@ public class AIController : MonoBehaviour
             }
             s++;
         }
-        if(s >= 20)
+        if(!goodMove)
         {
             return Vector2.zero;
         }

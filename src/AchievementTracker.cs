@@ -227,7 +227,7 @@ public class AchievementTracker : MonoBehaviour
     {
         for (int c = 0; c < unlockables.Length; c++)
         {
-            if (c != gameManager.savedOptions.curSkin)
+            if (unlockables[c].maxCounter >= 0)
             {
                 unlockables[c].shown = false;
                 UnlockList[c].GetComponent<ListButton>().UItext[3].text = string.Empty;
@@ -256,15 +256,16 @@ public class AchievementTracker : MonoBehaviour
             });
             // Unlock names are appended to one string when the key exists, otherwise the key is
             // created.
+            string unlockName = unlockables[selectedUnlock].myName;
             GameJolt.API.DataStore.Get("Unlocks", false, value =>
             {
                 if (value != null)
                 {
-                    DataStore.Update("Unlocks", unlockables[selectedUnlock].myName, DataStoreOperation.Append, false, null);
+                    DataStore.Update("Unlocks", unlockName, DataStoreOperation.Append, false, null);
                 }
                 else
                 {
-                    DataStore.Set("Unlocks", unlockables[selectedUnlock].myName, false, success =>
+                    DataStore.Set("Unlocks", unlockName, false, success =>
                     {
 
                     });

@@ -64,9 +64,9 @@ public class Flipper : MonoBehaviour
 		{
 			float timer = 0.035f;
         	startPos = myTrans.position;
-        	// Shake targets stay within 0.05 of the origin on x/z but set y to 0, and each jitter
-        	// step lasts about 0.1 s.
-        	endPos = new Vector3(Random.Range(originPos.x - 0.05f, originPos.x + 0.05f), 0, 
+        	// Shake targets stay within 0.05 of the origin on x/z at the origin's height, and each
+        	// jitter step lasts about 0.1 s.
+        	endPos = new Vector3(Random.Range(originPos.x - 0.05f, originPos.x + 0.05f), originPos.y, 
         						 Random.Range(originPos.z - 0.05f, originPos.z + 0.05f));
 
 	        float fraction;
@@ -93,9 +93,9 @@ public class Flipper : MonoBehaviour
     	Vector3 endPos = originPos;
 
     	Quaternion startRot = myTrans.rotation;
-    	// The inverse of the current rotation is the end pose, so each flip undoes the previous
-    	// one when starting from identity.
-    	Quaternion endRot = Quaternion.Inverse(myTrans.rotation);
+    	// The end pose is a half turn about the world z axis from the current one, so each flip
+    	// turns the platform over and the next turns it back.
+    	Quaternion endRot = Quaternion.Euler(0f, 0f, 180f) * myTrans.rotation;
 
         float fraction = 0;
         float timer = 0.01f;

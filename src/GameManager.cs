@@ -671,8 +671,8 @@ public class GameManager : MonoBehaviour
 		if (useGameJoltAPI)
 		{
 			bool setStats=false;
-			// The reads are asynchronous, so setStats is probably still false when checked below;
-			// the other stats are usually fetched whether or not the local coin total was higher.
+			// The other stats are read once the coin total has come back, and only when the local
+			// total was lower or none was stored.
 			GameJolt.API.DataStore.Get("lifetimeCoins", false, (string value) =>
 			{
 				if (value != null)
@@ -684,32 +684,32 @@ public class GameManager : MonoBehaviour
 					else
 						setStats=true;
 				}
+				if (!setStats)
+				{
+					GameJolt.API.DataStore.Get("highScoreMove", false, (string value) =>
+					{
+						if (value != null)
+							savedOptions.highScoreMove = int.Parse(value);
+					});
+					GameJolt.API.DataStore.Get("spentCoins", false, (string value) =>
+					{
+						if (value != null)
+							savedOptions.spentCoins = int.Parse(value);
+					});
+					GameJolt.API.DataStore.Get("lifetimeBeatenLevels", false, (string value) =>
+					{
+						if (value != null)
+							savedOptions.lifetimeBeatenLevels = int.Parse(value);
+					});//This has to be before unlocks because unlocks early achievements depend on this being higher than 0.
+					GameJolt.API.DataStore.Get("curSkin", false, (string value) =>
+					{
+						if (value != null)
+							savedOptions.curSkin = int.Parse(value);
+					});
+					//Update our unlocks to what the rep below says it has.
+					achieves.GameJoltSetUnlocks();
+				}
 			});
-			if (!setStats)
-			{
-				GameJolt.API.DataStore.Get("highScoreMove", false, (string value) =>
-				{
-					if (value != null)
-						savedOptions.highScoreMove = int.Parse(value);
-				});
-				GameJolt.API.DataStore.Get("spentCoins", false, (string value) =>
-				{
-					if (value != null)
-						savedOptions.spentCoins = int.Parse(value);
-				});
-				GameJolt.API.DataStore.Get("lifetimeBeatenLevels", false, (string value) =>
-				{
-					if (value != null)
-						savedOptions.lifetimeBeatenLevels = int.Parse(value);
-				});//This has to be before unlocks because unlocks early achievements depend on this being higher than 0.
-				GameJolt.API.DataStore.Get("curSkin", false, (string value) =>
-				{
-					if (value != null)
-						savedOptions.curSkin = int.Parse(value);
-				});
-				//Update our unlocks to what the rep below says it has.
-				achieves.GameJoltSetUnlocks();
-			}
 		}
 	}
 	#endregion

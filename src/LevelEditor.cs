@@ -202,8 +202,10 @@ public class LevelEditor : MonoBehaviour
             else
             {
                 // No level fits this window: the floor rises by one (capped at 9) and the same
-                // slot is retried by stepping i back.
-                curDifficulty.x = Mathf.Clamp(curDifficulty.x + 1, 0, 9);
+                // slot is retried by stepping i back. Once ten passes in a row have failed, even
+                // with repeats allowed, it falls by one instead, so a set with no hard levels
+                // still fills the slot.
+                curDifficulty.x = Mathf.Clamp(curDifficulty.x + (creep >= 10 ? -1 : 1), 0, 9);
                 i--;
                 creep++;
             }
@@ -832,9 +834,8 @@ public class LevelEditor : MonoBehaviour
 					}
 					else if(trapPerpetrated == 5)
                     {
-                        // The enemy's column is chosen from 0 to the count of non-water tiles
-                        // minus one, not from the listed escape columns themselves.
-                        curRow[Random.Range(0, escapePosition.Count)] = Random.Range(0, 2) == 0 ? "E3" : "E2";
+                        // The enemy stands on one of the listed escape (non-water) columns.
+                        curRow[escapePosition[Random.Range(0, escapePosition.Count)]] = Random.Range(0, 2) == 0 ? "E3" : "E2";
                         useTrap += 3;
                     }
 				}

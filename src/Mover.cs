@@ -61,6 +61,10 @@ public class Mover : MonoBehaviour {
                         NextPos = new Vector2(originPos.x, originPos.z);
                         StartCoroutine(AnimateMove(originPos));
                     } else {
+                        // The last step's move is stopped, or its closing snap would put the
+                        // object back at the end of the path.
+                        StopAllCoroutines();
+                        NextPos = new Vector2(originPos.x, originPos.z);
                         myTrans.position = originPos;
                     }
                 } else {
@@ -85,7 +89,7 @@ public class Mover : MonoBehaviour {
         //fx
         myDir = Vector2.zero;
         myDir.x = startPos.x == endPos.x ? 0f : startPos.x > endPos.x ? -(speed / 4f) : (speed / 4f);
-        myDir.y = startPos.y == endPos.y ? 0f : startPos.y > endPos.y ? -(speed / 4f) : (speed / 4f);
+        myDir.y = startPos.z == endPos.z ? 0f : startPos.z > endPos.z ? -(speed / 4f) : (speed / 4f);
 
         // Trails are only switched when the direction changes, and indices 0 and 1 must both
         // exist.

@@ -285,7 +285,7 @@ public class Unit : MonoBehaviour
         //EVAPORATION / ELEMENTS - mostly visual cues
         else if (deathNum == 5)
         {
-            if (this.gibs.Length > 0)
+            if (this.gibs.Length > 1)
             {
                 gameManager.myAudio.PlayOneShot(gameManager.sounds[Random.Range(3, 5)]);
                 this.myModel.SetActive(false);

@@ -380,7 +380,11 @@ public class JobTests
 		Assert.Equal("Blue PaperRed Paper", Stored("Unlocks"));
 		Assert.Equal("10", Stored("spentCoins"));
 		Assert.Equal("1", Stored("curSkin"));//Red Paper, worn.
-		Run(host, "click UnlockScreenBack, space, wait 1, w, w, w, d, wait 2");//Still signed in after the restart.
+		GameJolt.API.DataStore.Set("lifetimeCoins", "5", false, null);//Fewer coins on the other device: its stats are not taken.
+		GameJolt.API.DataStore.Set("curSkin", "0", false, null);
+		Run(host, "click UnlockScreenBack, space, wait 1");
+		Assert.Equal(1, host.Game.savedOptions.curSkin);
+		Run(host, "w, w, w, d, wait 2");//Still signed in after the restart.
 		Assert.Equal("3", Stored("highScoreMove"));
 		GameJolt.API.Trophies.Get(11, t => trophy = t);
 		Engine.Step();

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -51,6 +52,8 @@ public class LevelRuleTests
 		editor.CreateBag();
 		for (int i = 1; i < 5; i++)
 			Assert.NotEqual(saved.levelBag[i - 1], saved.levelBag[i]);
+		UseLevels(1, 2);//Nothing at the top: the floor falls back.
+		Assert.True(Task.Run(editor.CreateBag).Wait(5000));
 	}
 
 	[Fact]

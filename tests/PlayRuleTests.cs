@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -67,6 +68,7 @@ public class PlayRuleTests
 		Assert.Equal("You've been stabbed!", Kill(gm, Child(flipper, "FlipperWater"), 3));
 		Assert.Equal("You've been stabbed!", Kill(gm, Child(flipper, "FlipperBack"), 3));
 		Assert.Equal("You have been blasted.", Kill(gm, Put(editor.launchers[0].GetComponent<FireProjectile>().proj, 20, 30), 4));
+		gm.player.gibs = gm.player.gibs.Take(1).ToArray();
 		Assert.Contains(Kill(gm, Child(Put(editor.prefabs[4], 20, 30), "Blade"), 5), new[] { "You've been diced.", "You've been sliced." });
 		Assert.Contains(Kill(gm, Child(Put(editor.enemies[1], 20, 40), "HurtZone"), 6), new[] { "You were killed by Movey.", "Movey ran into you." });
 		Assert.Contains(Kill(gm, Child(Put(editor.enemies[3], 21, 40), "HurtZone"), 7), new[] { "You were killed by Randy.", "Randy found a way." });
@@ -319,20 +321,23 @@ public class PlayRuleTests
 	public void MovetileStepsThroughMoveDirsThenLoopsHomeOrGoesWhenOnce()
 	{
 		GameManager gm = Boot();
-		Mover loop = Log(gm, 20, false), once = Log(gm, 30, true);
+		Mover loop = Log(gm, 20, false), once = Log(gm, 30, true), snap = Log(gm, 40, false);
+		snap.interpLastMove = false;
 		List<Vector2> targets = new List<Vector2>();
-		bool onceCameBack = false;
+		bool onceCameBack = false, snapWentAgain = false;
 		for (int i = 0; i < 200; i++)
 		{
 			Engine.Step();
 			if (targets.Count == 0 || !targets.Last().Equals(loop.NextPos))
 				targets.Add(loop.NextPos);
+			snapWentAgain |= snap.curPos == 1 && targets.Count > 3;
 			onceCameBack |= once && once.curPos > 0 && once.myTrans.position == new Vector3(30, once.myTrans.position.y, 5);
 		}
 		Vector2[] path = { new Vector2(21, 5), new Vector2(21, 6), new Vector2(20, 5) };
 		Assert.Equal(path.Concat(path), targets.Take(6));
 		Assert.False(once);
 		Assert.False(onceCameBack);
+		Assert.True(snapWentAgain);
 	}
 
 	[Fact]
@@ -352,6 +357,11 @@ public class PlayRuleTests
 		marker.SetActive(false);
 		Assert.Equal(Vector2.up, ai.MoveCycle());
 		Assert.Equal(Vector2.right, ai.MoveCycle());
+		ai.maxTurn = 0.5f;
+		Assert.True(Task.Run(ai.TakeTurn).Wait(5000));//Acts twice.
+		Assert.Equal(1, ai.turnMod);
+		ai.maxTurn = 0;
+		Assert.True(Task.Run(ai.TakeTurn).Wait(5000));//Acts once.
 	}
 
 	[Fact]

@@ -136,6 +136,7 @@ namespace UnityEngine
 
         /// <summary>Runs at once up to the first yield, then goes on from Engine's frames.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class Transform : Component, IEnumerable
