@@ -237,7 +237,7 @@ public class AIController : MonoBehaviour
                 Destroy(nextMove);
             }
             lastMove = Instantiate(myUnit.gameManager.enemyMovePrefab, new Vector3(myUnit.myTrans.position.x + move.x, 0.1f,
-                myUnit.myTrans.position.z + move.y), myUnit.gameManager.enemyMovePrefab.transform.rotation) as GameObject;
+                myUnit.myTrans.position.z + move.y), myUnit.gameManager.enemyMovePrefab.transform.rotation);
             Vector3 targetPos = myUnit.myTrans.position;
             int backwards = turnMod;
             if (myAItype == AItype.MoveCycle || myAItype == AItype.RandomMove)
@@ -275,7 +275,7 @@ public class AIController : MonoBehaviour
                         }
                         turnDir.y += Vector3.Angle(myUnit.myTrans.forward, targetPos - myUnit.myTrans.position) * myUnit.AngleDir(myUnit.myTrans.forward, targetPos - myUnit.myTrans.position, myUnit.myTrans.up);
                         nextMove = Instantiate(myUnit.gameManager.enemyMovePrefab, new Vector3(myUnit.myTrans.position.x + move.x + moveDirs[0].x, 0.1f,
-                        myUnit.myTrans.position.z + move.y + moveDirs[0].y), myUnit.gameManager.enemyMovePrefab.transform.rotation) as GameObject;
+                        myUnit.myTrans.position.z + move.y + moveDirs[0].y), myUnit.gameManager.enemyMovePrefab.transform.rotation);
 
                         StartCoroutine(myUnit.AnimateMove(myUnit.myTrans.position + new Vector3(move.x, 0, move.y), myUnit.myTrans.rotation));
                         StartCoroutine(RotateUnit(Quaternion.Euler(turnDir)));

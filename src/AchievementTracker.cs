@@ -171,7 +171,7 @@ public class AchievementTracker : MonoBehaviour
         UnlockList.Clear();
         for (i = 0; i < unlockables.Length; i++)
         {
-            GameObject go = Instantiate(unlockPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject go = Instantiate(unlockPrefab, Vector3.zero, Quaternion.identity);
             ListButton list = go.GetComponent<ListButton>();
             // The false argument keeps the prefab's local layout under the UI parent.
             go.transform.SetParent(gameManager.UIholders[10].transform, false);

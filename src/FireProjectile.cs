@@ -92,7 +92,7 @@ public class FireProjectile : MonoBehaviour {
     public IEnumerator Fire ()
     {
         GameObject bullet = Instantiate(proj, myTrans.position + offset, 
-       	Quaternion.Euler(proj.transform.rotation.eulerAngles.x, myTrans.rotation.eulerAngles.y, proj.transform.rotation.eulerAngles.z)) as GameObject;
+       	Quaternion.Euler(proj.transform.rotation.eulerAngles.x, myTrans.rotation.eulerAngles.y, proj.transform.rotation.eulerAngles.z));
        	
     	if (flash != null)
        	{	Instantiate(flash, myTrans.position + offsetFlash, myTrans.rotation);	}

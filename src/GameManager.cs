@@ -89,7 +89,7 @@ public class GameManager : MonoBehaviour
 	{
 		if (GameObject.Find("SavedOptions")==null)
 		{
-			GameObject savedOBj = Instantiate(savedPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject savedOBj = Instantiate(savedPrefab, Vector3.zero, Quaternion.identity);
 			savedOBj.name = "SavedOptions";
 			savedOptions = savedOBj.GetComponent<SaveOptions>();
 			GetComponent<LevelEditor>().savedOptions = savedOptions;
@@ -895,7 +895,7 @@ public class GameManager : MonoBehaviour
 		{
 			// Only one night effect exists at a time; a new one spawns once the old reference has
 			// gone, 20 units ahead of the player.
-			spawnedFX = Instantiate(EnvFX[0], new Vector3(0, 0.6f, player.myTrans.position.z+20), Quaternion.identity) as GameObject;
+			spawnedFX = Instantiate(EnvFX[0], new Vector3(0, 0.6f, player.myTrans.position.z+20), Quaternion.identity);
 			spawnedFX.transform.SetParent(holders[1].transform, true);
 			spawnedFX.GetComponent<DestroyTimer>().gameManager = this;
 		}

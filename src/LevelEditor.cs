@@ -935,7 +935,7 @@ public class LevelEditor : MonoBehaviour
 						{
                             if(!RecycleObject(recGround, new Vector3(row, prefabTile.transform.position.y, col) + offset))
                             {
-                                spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation) as GameObject;
+                                spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation);
                                 recGround.Add(spawnedTile);
                             }
 						}
@@ -943,7 +943,7 @@ public class LevelEditor : MonoBehaviour
                         {
                             if(!RecycleObject(recDarkGround, new Vector3(row, prefabTile.transform.position.y, col) + offset))
                             {
-                                spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation) as GameObject;
+                                spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation);
                                 recDarkGround.Add(spawnedTile);
                             }
                         }
@@ -951,7 +951,7 @@ public class LevelEditor : MonoBehaviour
 						{
                             if(!RecycleObject(recSpinner, new Vector3(row, prefabTile.transform.position.y, col) + offset))
                             {
-                                spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation) as GameObject;
+                                spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation);
                                 recSpinner.Add(spawnedTile);
                             }
 						}
@@ -959,13 +959,13 @@ public class LevelEditor : MonoBehaviour
 						{
                             if(!RecycleObject(recSpinnerSingle, new Vector3(row, prefabTile.transform.position.y, col) + offset))
                             {
-                                spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation) as GameObject;
+                                spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation);
                                 recSpinnerSingle.Add(spawnedTile);
                             }
 						}
 						else
 						{
-							spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation) as GameObject;
+							spawnedTile = Instantiate(prefabTile, new Vector3(row, prefabTile.transform.position.y, col) + offset, prefabTile.transform.rotation);
 						}
 
 						// Only newly made objects get set up here; recycled ones keep their
@@ -1075,7 +1075,7 @@ public class LevelEditor : MonoBehaviour
 		else if(tile.Contains("l"))
 		{
 			returnObj = row < 3 ? launchers[0] : launchers[1];
-            spawnedTile = Instantiate(returnObj, new Vector3(row, returnObj.transform.position.y, col) + offset, returnObj.transform.rotation)  as GameObject;
+            spawnedTile = Instantiate(returnObj, new Vector3(row, returnObj.transform.position.y, col) + offset, returnObj.transform.rotation);
             myLauncher = spawnedTile.GetComponent<FireProjectile>();
             
 			if(tile.Length > 1)//This tile must have a "firing range", using a format of LX-Y not LX
@@ -1140,7 +1140,7 @@ public class LevelEditor : MonoBehaviour
                 if(returnObj != null)
                 {
                     foundMover = false; 
-                    spawnedTile = Instantiate(returnObj, new Vector3(row, returnObj.transform.position.y, col) + offset, returnObj.transform.rotation) as GameObject;
+                    spawnedTile = Instantiate(returnObj, new Vector3(row, returnObj.transform.position.y, col) + offset, returnObj.transform.rotation);
                     
                     if(spawnedTile.tag == "Enemy")
                     {
@@ -1168,7 +1168,7 @@ public class LevelEditor : MonoBehaviour
                         {
                             GameObject tempLog = Instantiate(row < 3 ? logs[int.Parse(tile[2].ToString()) - 1] : logs[int.Parse(tile[2].ToString()) + 2], 
                                                              new Vector3(row < 3 ? 2f + offset.x : 5f + offset.x, returnObj.transform.position.y, col), 
-                                                             Quaternion.Euler(0, spawnedTile.transform.rotation.eulerAngles.y, 0)) as GameObject;
+                                                             Quaternion.Euler(0, spawnedTile.transform.rotation.eulerAngles.y, 0));
                             tempLog.transform.SetParent(gameManager.holders[2].transform);//Let the log get destroyed
                             tempLog.GetComponent<Mover>().gameManager = gameManager;//New way of forcing instance of gameManager
                         }
@@ -1526,7 +1526,7 @@ public class LevelEditor : MonoBehaviour
                         }
 
                         tempSpawn = Instantiate(BGEnv[lastBG], new Vector3(offset.x + j, gameManager.baseHeight + BGEnv[lastBG].transform.position.y, 
-                                                                           i), rot) as GameObject;
+                                                                           i), rot);
                         tempSpawn.transform.SetParent(gameManager.holders[5].transform);
 
                         // Only the staggered scenery types 0 to 2 are kept in recBG.
@@ -1605,7 +1605,7 @@ public class LevelEditor : MonoBehaviour
                             if(randDoodad != lastDoodad)
                             {
                                 spawnedTile = Instantiate(doodads[randDoodad], new Vector3(j + doodads[randDoodad].transform.position.x, 
-                                    doodads[randDoodad].transform.position.y, i + doodads[randDoodad].transform.position.z) + offset, doodads[randDoodad].transform.rotation) as GameObject;
+                                    doodads[randDoodad].transform.position.y, i + doodads[randDoodad].transform.position.z) + offset, doodads[randDoodad].transform.rotation);
                                 spawnedTile.transform.SetParent(gameManager.holders[5].transform);
                                 recDoodads.Add(spawnedTile);
                                 lastDoodad = randDoodad;
@@ -1644,7 +1644,7 @@ public class LevelEditor : MonoBehaviour
 	/// </summary>
 	public void SpawnParentObj(GameObject obj, Vector3 pos, Quaternion rot, Transform parent)
 	{
-		tempSpawn = Instantiate(obj, pos, rot) as GameObject;
+		tempSpawn = Instantiate(obj, pos, rot);
 		tempSpawn.transform.SetParent(parent);
                        
         if(obj == prefabs[0])

@@ -96,7 +96,7 @@ public class PlayerController : MonoBehaviour
 	public void ChangeSkin(GameObject skin)
 	{
 		Destroy(unit.myModel);
-		unit.myModel = Instantiate(skin, unit.myTrans.position, unit.myTrans.rotation) as GameObject;
+		unit.myModel = Instantiate(skin, unit.myTrans.position, unit.myTrans.rotation);
 		unit.myModel.transform.SetParent(unit.myTrans);
 	}
 }

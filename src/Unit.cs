@@ -224,8 +224,8 @@ public class Unit : MonoBehaviour
                     moveHist[moveHist.Count - 1] = moveHist[0];
                 }
 
-                GameObject blood = Instantiate(deathFX[3], moveHist[moveHist.Count - 1] + deathFX[3].transform.position, Quaternion.identity) as GameObject;
-                GameObject puff = Instantiate(deathFX[1], moveHist[moveHist.Count - 1] + deathFX[1].transform.position, Quaternion.Euler(-90f, 0f, 0f)) as GameObject;
+                GameObject blood = Instantiate(deathFX[3], moveHist[moveHist.Count - 1] + deathFX[3].transform.position, Quaternion.identity);
+                GameObject puff = Instantiate(deathFX[1], moveHist[moveHist.Count - 1] + deathFX[1].transform.position, Quaternion.Euler(-90f, 0f, 0f));
 
                 GetComponent<Death>().ApplyPhysics(myTrans.up, new Vector2(300f, 400f), true, false);
             }
@@ -245,10 +245,10 @@ public class Unit : MonoBehaviour
                 {
                     // The two belt halves spawn one unit left and right and are pushed outward
                     // with a random force of 150 to 304.
-                    GameObject bit = Instantiate(bits[0], moveHist[moveHist.Count - 1] + new Vector3(-1f, 0f, 0f), Quaternion.Euler(-90f, 0f, 0f)) as GameObject;
+                    GameObject bit = Instantiate(bits[0], moveHist[moveHist.Count - 1] + new Vector3(-1f, 0f, 0f), Quaternion.Euler(-90f, 0f, 0f));
                     if (bit.GetComponent<Death>().gameManager == null) bit.GetComponent<Death>().gameManager = gameManager;
                     bit.GetComponent<Rigidbody>().AddForceAtPosition(new Vector3(-1f, 1f, 0f) * (Random.Range(150, 305)), bit.transform.position + new Vector3(-1f, 0f, 0f));
-                    bit = Instantiate(bits[1], moveHist[moveHist.Count - 1] + new Vector3(1f, 0f, 0f), Quaternion.Euler(-90f, 0f, 0f)) as GameObject;
+                    bit = Instantiate(bits[1], moveHist[moveHist.Count - 1] + new Vector3(1f, 0f, 0f), Quaternion.Euler(-90f, 0f, 0f));
                     if (bit.GetComponent<Death>().gameManager == null) bit.GetComponent<Death>().gameManager = gameManager;
                     bit.GetComponent<Rigidbody>().AddForceAtPosition(new Vector3(1f, 1f, 0f) * (Random.Range(150, 305)), bit.transform.position + new Vector3(1f, 0f, 0f));
                 }
@@ -278,7 +278,7 @@ public class Unit : MonoBehaviour
                 rigid.transform.GetComponent<Death>().ApplyPhysics(-knockDir.normalized, new Vector2(125, 215), false, false);
                 if(deathFX.Length > 2) 
                 {
-                    GameObject scor = Instantiate(deathFX[2], myTrans.position + new Vector3(0.1f, 0.65f, 0f), Quaternion.Euler(0f, 90f, 0f)) as GameObject;
+                    GameObject scor = Instantiate(deathFX[2], myTrans.position + new Vector3(0.1f, 0.65f, 0f), Quaternion.Euler(0f, 90f, 0f));
                 }
             }
         }
@@ -311,7 +311,7 @@ public class Unit : MonoBehaviour
             rigid.AddForceAtPosition((myTrans.up + new Vector3(0f, .25f, 0f)) * 200, myTrans.position + myTrans.forward);
             if (deathFX.Length > 4)
             {
-                GameObject flumpf = Instantiate(deathFX[4], myTrans.position + new Vector3(0f, 0.5f, 0f), Quaternion.Euler(0f, 90f, 0f)) as GameObject;
+                GameObject flumpf = Instantiate(deathFX[4], myTrans.position + new Vector3(0f, 0.5f, 0f), Quaternion.Euler(0f, 90f, 0f));
             }
         }
     }
@@ -345,7 +345,7 @@ public class Unit : MonoBehaviour
                 {
                     // Arc height peaks at mid-move: e.g. endPos.y 0 gives a 0.25 peak at fraction
                     // 0.5, returning to 0 at 0.0 and 1.0.
-                    hopHeight = (Mathf.Sin(fraction * (float)Mathf.PI)) * (0.25f + endPos.y);
+                    hopHeight = (Mathf.Sin(fraction * Mathf.PI)) * (0.25f + endPos.y);
                 }
                 //SAVE FROM A BELT
                 if(!savedByBell && fraction >= 0.91f)
@@ -688,7 +688,7 @@ public class Unit : MonoBehaviour
             // bob peaking 0.25 mid-way.
             coin.position = Vector3.Lerp(coin.position, endPos, fraction);
             coin.Rotate(new Vector3(90, 0, 0) * 10 * Time.deltaTime);
-            coin.position = new Vector3(coin.position.x, Mathf.Sin(fraction * (float)Mathf.PI) * 0.25f + coin.position.y, coin.position.z);
+            coin.position = new Vector3(coin.position.x, Mathf.Sin(fraction * Mathf.PI) * 0.25f + coin.position.y, coin.position.z);
             timer += Time.deltaTime;
             yield return new WaitForEndOfFrame();
         } while (fraction < 1.0f);
