@@ -287,7 +287,6 @@ public class AIController : MonoBehaviour
                         lastMove.SetActive(true);
                         timer = Time.time + timerDel;
                         moveDirs[0] = RandomMove();
-                        targetPos = myUnit.myTrans.position;
                         targetPos = new Vector3(myUnit.myTrans.position.x + moveDirs[backwards].x, 0, myUnit.myTrans.position.z + moveDirs[backwards].y);
                         turnDir = new Vector3(0, myUnit.myTrans.rotation.eulerAngles.y + .0001f, 0);
                         turnDir.y += Vector3.Angle(myUnit.myTrans.forward, targetPos - myUnit.myTrans.position) * myUnit.AngleDir(myUnit.myTrans.forward, targetPos - myUnit.myTrans.position, myUnit.myTrans.up);

@@ -24,10 +24,7 @@ public class DestroyTimer : MonoBehaviour {
         {
             if (delay > 0)
             {
-                if (delay > 0)
-                {
-                	yield return new WaitForSeconds(delay);
-                }
+                yield return new WaitForSeconds(delay);
                 
                 PlayDeathFX();
                 

@@ -224,8 +224,8 @@ public class Unit : MonoBehaviour
                     moveHist[moveHist.Count - 1] = moveHist[0];
                 }
 
-                GameObject blood = Instantiate(deathFX[3], moveHist[moveHist.Count - 1] + deathFX[3].transform.position, Quaternion.identity);
-                GameObject puff = Instantiate(deathFX[1], moveHist[moveHist.Count - 1] + deathFX[1].transform.position, Quaternion.Euler(-90f, 0f, 0f));
+                Instantiate(deathFX[3], moveHist[moveHist.Count - 1] + deathFX[3].transform.position, Quaternion.identity);
+                Instantiate(deathFX[1], moveHist[moveHist.Count - 1] + deathFX[1].transform.position, Quaternion.Euler(-90f, 0f, 0f));
 
                 GetComponent<Death>().ApplyPhysics(myTrans.up, new Vector2(300f, 400f), true, false);
             }
@@ -278,7 +278,7 @@ public class Unit : MonoBehaviour
                 rigid.transform.GetComponent<Death>().ApplyPhysics(-knockDir.normalized, new Vector2(125, 215), false, false);
                 if(deathFX.Length > 2) 
                 {
-                    GameObject scor = Instantiate(deathFX[2], myTrans.position + new Vector3(0.1f, 0.65f, 0f), Quaternion.Euler(0f, 90f, 0f));
+                    Instantiate(deathFX[2], myTrans.position + new Vector3(0.1f, 0.65f, 0f), Quaternion.Euler(0f, 90f, 0f));
                 }
             }
         }
@@ -311,7 +311,7 @@ public class Unit : MonoBehaviour
             rigid.AddForceAtPosition((myTrans.up + new Vector3(0f, .25f, 0f)) * 200, myTrans.position + myTrans.forward);
             if (deathFX.Length > 4)
             {
-                GameObject flumpf = Instantiate(deathFX[4], myTrans.position + new Vector3(0f, 0.5f, 0f), Quaternion.Euler(0f, 90f, 0f));
+                Instantiate(deathFX[4], myTrans.position + new Vector3(0f, 0.5f, 0f), Quaternion.Euler(0f, 90f, 0f));
             }
         }
     }
