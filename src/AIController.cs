@@ -101,39 +101,39 @@ public class AIController : MonoBehaviour
     public Vector2 RandomMove()
     {
         bool goodMove = false;
-        int s = 0;
-        Vector2 vmv = Vector2.zero;
-        Vector2 rmv = Vector2.zero;
+        int tries = 0;
+        Vector2 tryMove = Vector2.zero;
+        Vector2 rejectedMove = Vector2.zero;
 
         ResetValidPositions(Vector2.zero);
 
-        while (!goodMove && s < 20)
+        while (!goodMove && tries < 20)
         {
-            ResetValidPositions(rmv);
+            ResetValidPositions(rejectedMove);
             
             // x is drawn first and y only when x is 0, so steps are never diagonal.
-            vmv = new Vector2(validX[Random.Range(0, validX.Count)], 0);
-            if (vmv.x == 0)
+            tryMove = new Vector2(validX[Random.Range(0, validX.Count)], 0);
+            if (tryMove.x == 0)
             {
-                vmv.y = validY[Random.Range(0, validY.Count)];
+                tryMove.y = validY[Random.Range(0, validY.Count)];
             }
-            rmv = vmv;
+            rejectedMove = tryMove;
 
-            GameObject myTile = myUnit.CheckTile(myUnit.myTrans.position + new Vector3(moveDirs[1].x, 0, moveDirs[1].y) + new Vector3(vmv.x, 0, vmv.y));
-            GameObject myOther = myUnit.CheckOther(myUnit.myTrans.position + new Vector3(moveDirs[1].x, 0, moveDirs[1].y) +new Vector3(vmv.x, 0, vmv.y));
+            GameObject myTile = myUnit.CheckTile(myUnit.myTrans.position + new Vector3(moveDirs[1].x, 0, moveDirs[1].y) + new Vector3(tryMove.x, 0, tryMove.y));
+            GameObject myOther = myUnit.CheckOther(myUnit.myTrans.position + new Vector3(moveDirs[1].x, 0, moveDirs[1].y) +new Vector3(tryMove.x, 0, tryMove.y));
 
             // The last CommonCheck flag is true about one time in three.
             if (myOther != null && myTile != null && myUnit.CommonCheck(myOther, true, true, true, Random.Range(0, 3) == 0))
             {
                 goodMove = true;
             }
-            s++;
+            tries++;
         }
         if(!goodMove)
         {
             return Vector2.zero;
         }
-        return vmv;
+        return tryMove;
     }
 
     /// <summary>
@@ -239,13 +239,13 @@ public class AIController : MonoBehaviour
             lastMove = Instantiate(myUnit.gameManager.enemyMovePrefab, new Vector3(myUnit.myTrans.position.x + move.x, 0.1f,
                 myUnit.myTrans.position.z + move.y), myUnit.gameManager.enemyMovePrefab.transform.rotation);
             Vector3 targetPos = myUnit.myTrans.position;
-            int backwards = turnMod;
+            int facedStep = turnMod;
             if (myAItype == AItype.MoveCycle || myAItype == AItype.RandomMove)
             {
                 // RandomMove always faces the planned step in slot 0; MoveCycle faces the next
                 // cycle step, with 0 used once turnMod has run past the end.
-                backwards = backwards >= moveDirs.Length || myAItype == AItype.RandomMove  ? 0 : turnMod;
-                targetPos = new Vector3(myUnit.myTrans.position.x + moveDirs[backwards].x, 0, myUnit.myTrans.position.z + moveDirs[backwards].y);
+                facedStep = facedStep >= moveDirs.Length || myAItype == AItype.RandomMove  ? 0 : turnMod;
+                targetPos = new Vector3(myUnit.myTrans.position.x + moveDirs[facedStep].x, 0, myUnit.myTrans.position.z + moveDirs[facedStep].y);
             }
             else
             {
@@ -287,7 +287,7 @@ public class AIController : MonoBehaviour
                         lastMove.SetActive(true);
                         timer = Time.time + timerDel;
                         moveDirs[0] = RandomMove();
-                        targetPos = new Vector3(myUnit.myTrans.position.x + moveDirs[backwards].x, 0, myUnit.myTrans.position.z + moveDirs[backwards].y);
+                        targetPos = new Vector3(myUnit.myTrans.position.x + moveDirs[facedStep].x, 0, myUnit.myTrans.position.z + moveDirs[facedStep].y);
                         turnDir = new Vector3(0, myUnit.myTrans.rotation.eulerAngles.y + .0001f, 0);
                         turnDir.y += Vector3.Angle(myUnit.myTrans.forward, targetPos - myUnit.myTrans.position) * myUnit.AngleDir(myUnit.myTrans.forward, targetPos - myUnit.myTrans.position, myUnit.myTrans.up);
                         StartCoroutine(RotateUnit(Quaternion.Euler(turnDir)));

@@ -89,9 +89,9 @@ public class GameManager : MonoBehaviour
 	{
 		if (GameObject.Find("SavedOptions")==null)
 		{
-			GameObject savedOBj = Instantiate(savedPrefab, Vector3.zero, Quaternion.identity);
-			savedOBj.name = "SavedOptions";
-			savedOptions = savedOBj.GetComponent<SaveOptions>();
+			GameObject savedObj = Instantiate(savedPrefab, Vector3.zero, Quaternion.identity);
+			savedObj.name = "SavedOptions";
+			savedOptions = savedObj.GetComponent<SaveOptions>();
 			GetComponent<LevelEditor>().savedOptions = savedOptions;
 			achieves = savedOptions.GetComponent<AchievementTracker>();
 			achieves.gameManager = this;

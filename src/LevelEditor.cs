@@ -485,7 +485,7 @@ public class LevelEditor : MonoBehaviour
 		tempLevel.difficulty = 1;
 		tempLevel.pos = savedOptions.levels.Count;
         tempLevel.level = "G,G,G,G,G,G,G,";//Level start
-		string nextThree = string.Empty;
+		string nextTile = string.Empty;
         
         //Traps
         //F - Falling
@@ -531,13 +531,13 @@ public class LevelEditor : MonoBehaviour
             spawnChances[0] = Mathf.Clamp(lastSafeRoute/5, 0, 10);//Probability for a water tile
 			for(int j = 0;j < 7;j++)
 			{
-                nextThree = Random.Range(-2, spawnChances[0]) == -2 ? "W" : "G";
-                if(nextThree == "W")
+                nextTile = Random.Range(-2, spawnChances[0]) == -2 ? "W" : "G";
+                if(nextTile == "W")
                 {
                     lastSafeRoute++;
                 }
                 
-                curRow[j] = nextThree;
+                curRow[j] = nextTile;
 			}
             
             // CheckValidity may rewrite entries of curRow and of lastRow, so lastRow is copied
@@ -854,17 +854,17 @@ public class LevelEditor : MonoBehaviour
     /// </summary>
     int ChooseTrap()
     {
-        int easiestPath = 0;
-        int darkHorse = 100;
+        int chosenTrap = 0;
+        int lowestChance = 100;
 		for(int i = 2;i < spawnChances.Length;i++)
 		{
             //SpawnChances[0] == Water Chance, so exclude it
 			if(spawnChances[i] > -100)
 			{
-                if(spawnChances[i] < darkHorse)
+                if(spawnChances[i] < lowestChance)
                 {
-                    darkHorse = spawnChances[i];
-                    easiestPath = i;
+                    lowestChance = spawnChances[i];
+                    chosenTrap = i;
                 }
                 
                 if(spawnChances[i] >= 20)
@@ -874,9 +874,9 @@ public class LevelEditor : MonoBehaviour
 			}
 		}
         
-        spawnChances[easiestPath] += Random.Range(-2, 5);
+        spawnChances[chosenTrap] += Random.Range(-2, 5);
 
-        return easiestPath;
+        return chosenTrap;
     }
 
 	public void ConstructLevel(string level)
