@@ -670,11 +670,11 @@ public class GameManager : MonoBehaviour
 	{
 		if (useGameJoltAPI)
 		{
-			bool setStats=false;
 			// The other stats are read once the coin total has come back, and only when the local
 			// total was lower or none was stored.
 			GameJolt.API.DataStore.Get("lifetimeCoins", false, (string value) =>
 			{
+				bool setStats=false;
 				if (value != null)
 				{//Get the data that's stored publicly for this user.(Team level stuff)
 					// The larger coin total wins, so a device with fewer coins takes the remote

@@ -57,14 +57,13 @@ public class Mover : MonoBehaviour {
             if (curPos == moveDirs.Length) {
                 if (!once) {
                     curPos = 0;
+                    NextPos = new Vector2(originPos.x, originPos.z);
                     if (interpLastMove) {
-                        NextPos = new Vector2(originPos.x, originPos.z);
                         StartCoroutine(AnimateMove(originPos));
                     } else {
                         // The last step's move is stopped, or its closing snap would put the
                         // object back at the end of the path.
                         StopAllCoroutines();
-                        NextPos = new Vector2(originPos.x, originPos.z);
                         myTrans.position = originPos;
                     }
                 } else {
